@@ -280,6 +280,7 @@ namespace Calorie_Counter
 
         private void DismissKeyboard()
         {
+#if ANDROID
             var activity = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity;
             var imm = activity?.GetSystemService(Android.Content.Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
             var windowToken = activity?.CurrentFocus?.WindowToken;
@@ -288,6 +289,7 @@ namespace Calorie_Counter
             {
                 imm?.HideSoftInputFromWindow(windowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
             }
+#endif
         }
     }
 }
