@@ -31,6 +31,22 @@ public abstract class AppTest
 
     protected T Get<T>(string key) where T : Element => (T)Phone.Find(key);
 
+    protected string Text(string labelName) => Get<Label>(labelName).Text;
+
+    /// <summary>Taps the first button with this text that follows the given text on the screen.</summary>
+    protected void TapAfter(string text, string button)
+    {
+        var lines = Screen.Split(Environment.NewLine);
+        var line = lines.Skip(Array.FindIndex(lines, l => l.Contains(text))).First(l => l.EndsWith("Button: " + button));
+        Phone.Tap(line[1..line.IndexOf(']')]);
+    }
+
+    protected void AddCalories(int calories)
+    {
+        Phone.Type("CustomCaloriesEntry", calories.ToString());
+        Phone.Tap("Add");
+    }
+
     protected static T Db<T>(Func<CalorieDatabase, Task<T>> query) => Task.Run(() => query(App.Database)).Result;
 
     protected static void Log(int daysAgo, int calories) =>
