@@ -22,6 +22,17 @@ public class MealsTests : AppTest
         Assert.Equal(23, Db(db => db.GetMealsAsync()).Count);
     }
 
+    [Fact]
+    public void Search_FiltersTheCategories_AndClearingShowsAllAgain()
+    {
+        Phone.Tab("Meals");
+        Phone.Type("CategorySearchBar", "fr");
+        Assert.Equal("Fruits", Categories(Screen));
+
+        Phone.Type("CategorySearchBar", "");
+        Assert.Equal("Fastfood,Fruits,Menus,Vegetables", Categories(Screen));
+    }
+
     [Theory]
     [InlineData("Fruits", "Banana")]
     [InlineData("Fast & Good", "Example for Fast & Good")]
