@@ -4,7 +4,6 @@
 // do all the work.
 using System.Collections.Concurrent;
 using System.Reflection;
-using System.Text;
 using Calorie_Counter;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
@@ -55,8 +54,8 @@ public sealed class Phone
         window.Handler = new StandInHandler(context);
         Shell = (Shell)window.Page;
         Shell.Handler = new StandInHandler(context);
-        // Every page gets a handler as it joins the shell, before it comes on screen, as a
-        // platform gives it one.
+        // Every page gets a handler as it joins the shell, as a platform gives it one; a dialog
+        // waits until its page has one.
         Shell.DescendantAdded += (_, e) =>
         {
             if (e.Element is Page page && page.Handler == null)

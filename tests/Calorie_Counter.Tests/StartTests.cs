@@ -21,24 +21,35 @@ public class StartTests : AppTest
 
 public class CalculatorTests : AppTest
 {
-    [Fact]
-    public void Calculate_SavesAndShowsTheGoal_FromTheSavedProfile()
+    [Theory]
+    [InlineData("Male", "Moderately active (regular exercise)", "Weight Loss", 2759)]
+    [InlineData("Female", "Sedentary (desk job)", "Maintain", 1937)]
+    public void Calculate_SavesAndShowsTheGoal_FromTheSavedProfile(string gender, string activity, string goalType, int tdee)
     {
-        SetGoal("Weight Loss");
+        SaveProfile(gender, activity);
+        Phone.Tab("Calculator");
+        Phone.Pick("GoalPicker", goalType);
+        Phone.Tap("Calculate");
 
-        Assert.Contains("2759 kcal (Weight Loss)", Screen);
+        Assert.Contains($"{tdee} kcal ({goalType})", Screen);
         var goal = Db(db => db.GetUserGoalAsync());
-        Assert.Equal(("Weight Loss", 2759), (goal.Goal, goal.TDEE));
+        Assert.Equal((goalType, tdee), (goal.Goal, goal.TDEE));
     }
 
     [Fact]
-    public void Calculate_WithoutAProfile_AsksForIt_AndSavesNothing()
+    public void Calculate_WithoutAProfileOrAGoalType_Alerts_AndSavesNothing()
     {
         Phone.Tab("Calculator");
         Phone.Pick("GoalPicker", "Maintain");
         Phone.Tap("Calculate");
-
         Assert.StartsWith("ALERT Missing Info", Assert.Single(Dialogs));
+
+        SaveProfile();
+        Phone.Tab("Calculator");
+        Phone.Pick("GoalPicker", null);
+        Phone.Tap("Calculate");
+        Assert.StartsWith("ALERT No Goal", Dialogs.Last());
+
         Assert.Null(Db(db => db.GetUserGoalAsync()));
         Assert.Contains("Not Set", Screen);
     }
