@@ -216,7 +216,7 @@ public sealed class Phone
                 }
                 return;
         }
-        if (element is View view0 && IsTappable(view0))
+        if (element is View tappable && IsTappable(tappable))
         {
             var inner = new List<string>();
             string prefix = number();

@@ -64,9 +64,9 @@ public abstract class AppTest
         Phone.Tap("Save Info");
     }
 
-    protected void SetGoal(string goalType)
+    protected void SetGoal(string goalType, string gender = "Male", string activity = "Moderately active (regular exercise)")
     {
-        SaveProfile();
+        SaveProfile(gender, activity);
         Phone.Tab("Calculator");
         Phone.Pick("GoalPicker", goalType);
         Phone.Tap("Calculate");

@@ -26,10 +26,7 @@ public class CalculatorTests : AppTest
     [InlineData("Female", "Sedentary (desk job)", "Maintain", 1937)]
     public void Calculate_SavesAndShowsTheGoal_FromTheSavedProfile(string gender, string activity, string goalType, int tdee)
     {
-        SaveProfile(gender, activity);
-        Phone.Tab("Calculator");
-        Phone.Pick("GoalPicker", goalType);
-        Phone.Tap("Calculate");
+        SetGoal(goalType, gender, activity);
 
         Assert.Contains($"{tdee} kcal ({goalType})", Screen);
         var goal = Db(db => db.GetUserGoalAsync());
