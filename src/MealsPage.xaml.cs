@@ -77,6 +77,11 @@ public partial class MealsPage : ContentPage
     private async void OnCategorySearchTextChanged(object sender, TextChangedEventArgs e)
     {
         var filter = e.NewTextValue?.ToLower() ?? string.Empty;
+        if (filter.Length == 0)
+        {
+            CategoryList.ItemsSource = Categories;
+            return;
+        }
         var filtered = Categories.Where(c => c.ToLower().Contains(filter)).ToList();
         CategoryList.ItemsSource = filtered;
     }

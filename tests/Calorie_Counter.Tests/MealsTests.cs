@@ -23,7 +23,7 @@ public class MealsTests : AppTest
     }
 
     [Fact]
-    public void Search_FiltersTheCategories_AndClearingShowsAllAgain()
+    public void Search_FiltersTheCategories_AndClearingShowsAllAgain_AndAddedOnes()
     {
         Phone.Tab("Meals");
         Phone.Type("CategorySearchBar", "fr");
@@ -31,6 +31,10 @@ public class MealsTests : AppTest
 
         Phone.Type("CategorySearchBar", "");
         Assert.Equal("Fastfood,Fruits,Menus,Vegetables", Categories(Screen));
+
+        Answer("Soups");
+        Phone.Tap("+");
+        Assert.Equal("Fastfood,Fruits,Menus,Soups,Vegetables", Categories(Screen));
     }
 
     [Theory]
