@@ -50,6 +50,8 @@ public partial class MealsPage : ContentPage
             Categories.Clear();
             foreach (var cat in categories)
                 Categories.Add(cat);
+            // A search in progress is applied again, so the filtered list shows the reloaded ones.
+            OnCategorySearchTextChanged(CategorySearchBar, new TextChangedEventArgs(null, CategorySearchBar.Text));
             _categoriesLoaded = true;
         }
         catch (System.Exception ex)
@@ -91,6 +93,8 @@ public partial class MealsPage : ContentPage
         if (e.CurrentSelection.FirstOrDefault() is string category)
         {
             System.Console.WriteLine($"[DEBUG] Category clicked: {category}");
+            // Cleared so that picking the same category again fires a selection change.
+            CategoryList.SelectedItem = null;
             await Shell.Current.GoToAsync($"mealcategory?category={System.Uri.EscapeDataString(category)}");
         }
     }

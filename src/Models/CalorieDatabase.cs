@@ -74,9 +74,11 @@ namespace Calorie_Counter.Models
 
         public Task<List<CalorieEntry>> GetEntriesByDateAsync(DateTime date)
         {
-            // Matches on exact DateTime equality, so only entries stored at midnight of that day
-            // are found; entries with a time part are missed.
-            return _database.Table<CalorieEntry>().Where(e => e.Date == date.Date).ToListAsync();
+            // Matches the whole day, from its midnight up to the next, so entries with a time part
+            // are found too.
+            var day = date.Date;
+            var nextDay = day.AddDays(1);
+            return _database.Table<CalorieEntry>().Where(e => e.Date >= day && e.Date < nextDay).ToListAsync();
         }
 
         public Task<int> SaveEntryAsync(CalorieEntry entry)

@@ -90,6 +90,8 @@ public class DatabaseTests : IAsyncLifetime
         await Log(0, 500);
         await Log(0, -200);
         await Log(1, 900);
-        Assert.Equal(300, await db.GetTotalCaloriesTodayAsync());
+        await Log(-1, 400);
+        await db.SaveEntryAsync(new CalorieEntry { Calories = 100, Date = DateTime.Today.AddHours(13) });
+        Assert.Equal(400, await db.GetTotalCaloriesTodayAsync());
     }
 }

@@ -35,6 +35,11 @@ public class MealsTests : AppTest
         Answer("Soups");
         Phone.Tap("+");
         Assert.Equal("Fastfood,Fruits,Menus,Soups,Vegetables", Categories(Screen));
+
+        Phone.Type("CategorySearchBar", "fr");
+        Answer("Frozen");
+        Phone.Tap("+");
+        Assert.Equal("Frozen,Fruits", Categories(Screen));
     }
 
     [Theory]
