@@ -26,44 +26,55 @@ namespace Calorie_Counter.Models
             await _database.CreateTableAsync<MealLog>();
         }
 
+        // App's start and the Home page both seed; one at a time, so the defaults are saved once.
+        private readonly SemaphoreSlim _seedLock = new SemaphoreSlim(1, 1);
+
         public async Task SeedDefaultMealsAsync()
 {
-    var existingMeals = await GetMealsAsync();
-    // Seeding runs only while the meal table is empty, so deleting every meal brings the defaults
-    // back on the next call.
-    if (existingMeals.Count == 0)
+    await _seedLock.WaitAsync();
+    try
     {
-        var defaultMeals = new List<Meal>
+        var existingMeals = await GetMealsAsync();
+        // Seeding runs only while the meal table is empty, so deleting every meal brings the defaults
+        // back on the next call.
+        if (existingMeals.Count == 0)
         {
-            new Meal { Name = "Big Mac", Calories = 550, IsCustom = false, Category = "Fastfood" },
-            new Meal { Name = "Medium Fries", Calories = 340, IsCustom = false, Category = "Fastfood" },
-            new Meal { Name = "Coca Cola (M)", Calories = 210, IsCustom = false, Category = "Fastfood" },
-            new Meal { Name = "Chicken McNuggets (6 pcs)", Calories = 270, IsCustom = false, Category = "Fastfood" },
-            new Meal { Name = "Cheeseburger", Calories = 300, IsCustom = false, Category = "Fastfood" },
-            new Meal { Name = "McFlurry", Calories = 320, IsCustom = false, Category = "Fastfood" },
-            new Meal { Name = "Apple", Calories = 95, IsCustom = false, Category = "Fruits" },
-            new Meal { Name = "Banana", Calories = 105, IsCustom = false, Category = "Fruits" },
-            new Meal { Name = "Orange", Calories = 62, IsCustom = false, Category = "Fruits" },
-            new Meal { Name = "Grapes (100g)", Calories = 69, IsCustom = false, Category = "Fruits" },
-            new Meal { Name = "Strawberries (100g)", Calories = 33, IsCustom = false, Category = "Fruits" },
-            new Meal { Name = "Carrot (1 medium)", Calories = 25, IsCustom = false, Category = "Vegetables" },
-            new Meal { Name = "Broccoli (100g)", Calories = 34, IsCustom = false, Category = "Vegetables" },
-            new Meal { Name = "Tomato", Calories = 22, IsCustom = false, Category = "Vegetables" },
-            new Meal { Name = "Cucumber (100g)", Calories = 16, IsCustom = false, Category = "Vegetables" },
-            new Meal { Name = "Bell Pepper (1 medium)", Calories = 31, IsCustom = false, Category = "Vegetables" },
-            new Meal { Name = "Grilled Chicken with Rice", Calories = 520, IsCustom = false, Category = "Menus" },
-            new Meal { Name = "Spaghetti Bolognese", Calories = 670, IsCustom = false, Category = "Menus" },
-            new Meal { Name = "Vegetable Stir Fry with Tofu", Calories = 430, IsCustom = false, Category = "Menus" },
-            new Meal { Name = "Salmon with Quinoa", Calories = 600, IsCustom = false, Category = "Menus" },
-            new Meal { Name = "Scrambled Eggs with Toast", Calories = 350, IsCustom = false, Category = "Menus" },
-        };
+            var defaultMeals = new List<Meal>
+            {
+                new Meal { Name = "Big Mac", Calories = 550, IsCustom = false, Category = "Fastfood" },
+                new Meal { Name = "Medium Fries", Calories = 340, IsCustom = false, Category = "Fastfood" },
+                new Meal { Name = "Coca Cola (M)", Calories = 210, IsCustom = false, Category = "Fastfood" },
+                new Meal { Name = "Chicken McNuggets (6 pcs)", Calories = 270, IsCustom = false, Category = "Fastfood" },
+                new Meal { Name = "Cheeseburger", Calories = 300, IsCustom = false, Category = "Fastfood" },
+                new Meal { Name = "McFlurry", Calories = 320, IsCustom = false, Category = "Fastfood" },
+                new Meal { Name = "Apple", Calories = 95, IsCustom = false, Category = "Fruits" },
+                new Meal { Name = "Banana", Calories = 105, IsCustom = false, Category = "Fruits" },
+                new Meal { Name = "Orange", Calories = 62, IsCustom = false, Category = "Fruits" },
+                new Meal { Name = "Grapes (100g)", Calories = 69, IsCustom = false, Category = "Fruits" },
+                new Meal { Name = "Strawberries (100g)", Calories = 33, IsCustom = false, Category = "Fruits" },
+                new Meal { Name = "Carrot (1 medium)", Calories = 25, IsCustom = false, Category = "Vegetables" },
+                new Meal { Name = "Broccoli (100g)", Calories = 34, IsCustom = false, Category = "Vegetables" },
+                new Meal { Name = "Tomato", Calories = 22, IsCustom = false, Category = "Vegetables" },
+                new Meal { Name = "Cucumber (100g)", Calories = 16, IsCustom = false, Category = "Vegetables" },
+                new Meal { Name = "Bell Pepper (1 medium)", Calories = 31, IsCustom = false, Category = "Vegetables" },
+                new Meal { Name = "Grilled Chicken with Rice", Calories = 520, IsCustom = false, Category = "Menus" },
+                new Meal { Name = "Spaghetti Bolognese", Calories = 670, IsCustom = false, Category = "Menus" },
+                new Meal { Name = "Vegetable Stir Fry with Tofu", Calories = 430, IsCustom = false, Category = "Menus" },
+                new Meal { Name = "Salmon with Quinoa", Calories = 600, IsCustom = false, Category = "Menus" },
+                new Meal { Name = "Scrambled Eggs with Toast", Calories = 350, IsCustom = false, Category = "Menus" },
+            };
 
-        // Each insert is awaited on its own rather than batched; a failure partway leaves the
-        // earlier meals saved.
-        foreach (var meal in defaultMeals)
-        {
-            await SaveMealAsync(meal);
+            // Each insert is awaited on its own rather than batched; a failure partway leaves the
+            // earlier meals saved.
+            foreach (var meal in defaultMeals)
+            {
+                await SaveMealAsync(meal);
+            }
         }
+    }
+    finally
+    {
+        _seedLock.Release();
     }
 }
 

@@ -72,9 +72,9 @@ public class DatabaseTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task SeedDefaultMeals_SeedsOnce_WhileMealsExist()
+    public async Task SeedDefaultMeals_SeedsOnce_WhileMealsExist_EvenWhenCalledTogether()
     {
-        await db.SeedDefaultMealsAsync();
+        await Task.WhenAll(db.SeedDefaultMealsAsync(), db.SeedDefaultMealsAsync());
         await db.SeedDefaultMealsAsync();
 
         var meals = await db.GetMealsAsync();
