@@ -43,7 +43,7 @@ public partial class PersonalPage : ContentPage
     /// </summary>
     async void LoadPersonalStats()
     {
-        var profile = await App.Database.GetUserGoalAsync();
+        var goal = await App.Database.GetUserGoalAsync();
         var allEntries = await App.Database.GetEntriesAsync();
         var today = DateTime.Today;
 
@@ -67,7 +67,7 @@ public partial class PersonalPage : ContentPage
             }
         }
 
-        GoalLabel.Text = profile != null ? $"{profile.TDEE} kcal ({profile.Goal})" : "Not Set";
+        GoalLabel.Text = goal != null ? $"{goal.TDEE} kcal ({goal.Goal})" : "Not Set";
 
         // Tracked
         int tracked = allEntries.Where(e => e.Date.Date == today).Sum(e => e.Calories);
@@ -98,12 +98,12 @@ public partial class PersonalPage : ContentPage
         YearlyAvgLabel.Text = yearlyByDay.Any() ? $"{Math.Round(yearlyByDay.Average())} kcal" : "-";
 
         // Weight Change Estimate (only works if there's yearly data and a goal set)
-        if (profile != null && yearlyByDay.Any())
+        if (goal != null && yearlyByDay.Any())
         {
             double totalYearlyCalories = yearlyByDay.Sum();
             int days = yearlyByDay.Count;
             double avgDaily = totalYearlyCalories / days;
-            double dailySurplus = avgDaily - profile.TDEE;
+            double dailySurplus = avgDaily - goal.TDEE;
             // Surplus times logged days equals total surplus, so days where nothing was logged add
             // nothing. Example: days = 100 and avgDaily = TDEE + 231 give 23100 / 7700 = +3.0 kg.
             double yearlyWeightChange = (dailySurplus * days) / 7700.0; // 7700 kcal = 1 kg
@@ -116,8 +116,8 @@ public partial class PersonalPage : ContentPage
             WeightChangeLabel.Text = "-";
         }
 
-        var currentStreak = await App.Database.GetCurrentStreakAsync(profile);
-        var bestStreak = await App.Database.GetBestStreakAsync(profile);
+        var currentStreak = await App.Database.GetCurrentStreakAsync(goal);
+        var bestStreak = await App.Database.GetBestStreakAsync(goal);
         CurrentStreakLabel.Text = currentStreak == 1 ? "1 day" : $"{currentStreak} days";
         BestStreakLabel.Text = bestStreak == 1 ? "1 day" : $"{bestStreak} days";
     }
